@@ -58,12 +58,12 @@ namespace JalraNo.WhsClientBackupNotifier
                     // Wait for a max of MaxServiceWaitTime minutes
                     while(_clients.Count < _clientCount && DateTime.Now < _start + _maxWait)
                     {
-                        System.Threading.Thread.Sleep(500);
+                        Thread.Sleep(500);
                     }
 
                     sink.Dispose();
                 }
-                catch(System.Exception ex)
+                catch(Exception ex)
                 {
                     Console.WriteLine(string.Format("Error: {0}", ex.Message));
                     Environment.Exit((int)Error.WhsCommunicationFailed);
