@@ -44,7 +44,7 @@ namespace JalraNo.WhsClientBackupNotifier
                 catch(Exception ex)
                 {
                     Console.WriteLine(string.Format("Error: {0}", ex.Message));
-                    Console.WriteLine(string.Format("Verify that WhsClientBackupNotifier.exe.config exists, is formatted correctly, and has all required elements."));
+                    Console.WriteLine("Verify that WhsClientBackupNotifier.exe.config exists, is formatted correctly, and has all required elements.");
                     Environment.Exit((int)Error.ConfigParseError);
                 }
                 
