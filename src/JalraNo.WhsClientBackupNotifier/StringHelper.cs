@@ -18,7 +18,7 @@ namespace JalraNo.WhsClientBackupNotifier
 
             foreach (ClientBackupState state in states)
             {
-                output += string.Format("{0} ({1}) {2}", state.MachineName, state.IpAdress, state.Description) + Environment.NewLine;
+                output += string.Format("{0} ({1}) {2}", state.MachineName, state.IpAddress, state.Description) + Environment.NewLine;
                 output += "---------------------------------" + Environment.NewLine;
                 if (WhsConfiguration.Settings.ConvertTimesToLocal)
                 {

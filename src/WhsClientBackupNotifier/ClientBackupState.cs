@@ -8,7 +8,7 @@ namespace JalraNo.WhsClientBackupNotifier
         public Guid Guid { get; set; }
         public string MachineName { get; set; }
         public string Description { get; set; }
-        public string IpAdress { get; set; }
+        public string IpAddress { get; set; }
         public bool IsOnline { get; set; }
         public bool IsJoined { get; set; }
         public bool IsConfigured { get; set; }

@@ -134,7 +134,7 @@ namespace JalraNo.WhsClientBackupNotifier
                             Guid = args.Notification.GetGuidProperty("Guid"),
                             MachineName = args.Notification.GetStringProperty("MachineName").Trim(),
                             Description = args.Notification.GetStringProperty("Description").Trim(),
-                            IpAdress = args.Notification.GetStringProperty("IpAddress").Trim(),
+                            IpAddress = args.Notification.GetStringProperty("IpAddress").Trim(),
                             IsOnline = args.Notification.GetBoolProperty("IsOnline"),
                             IsJoined = args.Notification.GetBoolProperty("IsJoined"),
                             IsConfigured = args.Notification.GetBoolProperty("IsConfigured"),
